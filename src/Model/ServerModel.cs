@@ -1,0 +1,6 @@
+namespace LanteRia.Model
+{
+    public class ServerModel
+    {
+    }
+}
