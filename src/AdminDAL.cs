@@ -26,11 +26,19 @@ namespace LanteRia.Pgsql.DAL.Admin
             sqlAccount.AppendFormat("CREATE DATABASE mimenia_{0} WITH OWNER = appowner ENCODING = 'UTF8'",No);
             DbHelperPgsql.ExecuteNonQuery(sqlAccount.ToString(), System.Data.CommandType.Text);
             sqlAccount.Clear();
+            string adminConnectionString = DbHelperPgsql.ConnectionString;
             sqlAccount.AppendFormat("Server=127.0.0.1;Port=5432;User ID=appowner;Password=PASSWORD_PLACEHOLDER;Database=mimenia_{0};", No);
             DbHelperPgsql.ChangeConnectionString(sqlAccount.ToString());
             sqlAccount.Clear();
-            sqlAccount.AppendFormat("CREATE TABLE brief(id character varying(4) NOT NULL)");
-            DbHelperPgsql.ExecuteNonQuery(sqlAccount.ToString(), System.Data.CommandType.Text);
+            try
+            {
+                sqlAccount.AppendFormat("CREATE TABLE brief(id character varying(4) NOT NULL)");
+                DbHelperPgsql.ExecuteNonQuery(sqlAccount.ToString(), System.Data.CommandType.Text);
+            }
+            finally
+            {
+                DbHelperPgsql.ChangeConnectionString(adminConnectionString);
+            }
             sqlAccount.Clear();
         }
         public void UpdateAccount(AccountModel Account, ServerModel server)
@@ -88,7 +96,7 @@ namespace LanteRia.Pgsql.DAL.Admin
             }
             else
             {
-                id = String.Format("U{0:D5}", (1 + Convert.ToInt16(value)));
+                id = String.Format("U{0:D5}", (1 + Convert.ToInt32(value)));
             }
             StringBuilder sqlUser = new StringBuilder("insert into userinfo(id,userid,name,password,valid,deleted) ");
             sqlUser.AppendFormat("values('{0}','{1}','{2}','{3}','{4}',false)", id, Escape(user.UserID), Escape(user.UserName), Escape(user.Password), user.isValid);

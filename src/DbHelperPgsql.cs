@@ -9,6 +9,11 @@ namespace MimeNia.DBHelper
     {
         private static string connectionString = "Server=127.0.0.1;Port=5432;User ID=appowner;Password=PASSWORD_PLACEHOLDER;Database=mimenia;";
 
+        public static string ConnectionString
+        {
+            get { return connectionString; }
+        }
+
         public static void ChangeConnectionString(string connectionString)
         {
             DbHelperPgsql.connectionString = connectionString;

@@ -39,13 +39,14 @@ public class AdminDALTests
         Telphone = "555", Bank = "B1", Start = "2026-01-02", Standard = "S1", EnterpriseID = "E1", Manager = "M1" };
 
     [Fact]
-    public void CreateAccount_AddsNextNumberedAccountAndItsDatabaseWithBrief()
+    public void CreateAccount_AddsNextNumberedAccountAndItsDatabaseWithBriefThenGoesBackToTheAdminDatabase()
     {
         int no = (int)Sql("select coalesce(max(no),0) + 1 from account")[0][0];
         dal.CreateAccount(Account(), new ServerModel());
         var row = Sql("select name, datestart::text, deleted from account where no = $1", no).Single();
         Assert.Equal(new object[] { "O'Neil & Co", "2026-01-02", false }, row);
-        Assert.Equal("mimenia_" + no, DbHelperPgsql.ExecuteScalar("select current_database()", System.Data.CommandType.Text));
+        Assert.Equal("mimenia", DbHelperPgsql.ExecuteScalar("select current_database()", System.Data.CommandType.Text));
+        DbHelperPgsql.ChangeConnectionString(Admin.Replace("=mimenia;", "=mimenia_" + no + ";"));
         Assert.Equal("brief", DbHelperPgsql.ExecuteScalar("select to_regclass('brief')::text", System.Data.CommandType.Text));
     }
 
